@@ -1,0 +1,9 @@
+namespace FTetWildWrap
+{
+  /// <summary>
+  /// Holds no members.
+  /// </summary>
+  class Test
+  {
+  }
+}

@@ -1,0 +1,218 @@
+using Rhino.Geometry;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace FTetWildWrap
+{
+  public enum FileType
+  {
+    none, msh, inp
+  }
+  public class TetMeshIO
+  {
+    public string FilePath { get; set; }
+    public string Units { get; set; } = "";
+    public string Data { get; private set; }
+    public FileType Type { get; set; }
+    public List<Mesh> Meshes { get; set; } = new List<Mesh>();
+
+
+    public TetMeshIO(string path, string fileName, string ext)
+    {
+      FilePath = path + fileName + "." + ext;
+      if (ext == "msh") Type = FileType.msh;
+      else if (ext == "inp") Type = FileType.inp;
+      else Type = FileType.none;
+    }
+    public TetMeshIO(string filePath)
+    {
+      var ext = Path.GetExtension(filePath);
+      if (ext == ".msh") Type = FileType.msh;
+      else if (ext == ".inp") Type = FileType.inp;
+      else Type = FileType.none;
+
+      FilePath = filePath;
+    }
+    public TetMeshIO() { }
+
+    public void Write()
+    {
+      // Each entry pairs one mesh's vertices with an n-by-4 table of its tetra vertex indices.
+      List<(Point3f[] vertices, int[,] tetras)> tets = new List<(Point3f[] vertices, int[,] tetras)>();
+
+      foreach (var mesh in Meshes)
+      {
+        // Meshes without a "tets" entry are skipped silently; if none have one, Write throws.
+        if (mesh.UserDictionary.TryGetValue("tets", out var tetobj))
+        {
+          Point3f[] ts = mesh.Vertices.ToArray();
+          int[] tetas = (int[])tetobj;
+          int[,] tras = new int[tetas.Length / 4, 4];
+
+          for (int i = 0; i < tetas.Length; i += 4)
+          {
+            tras[i / 4, 0] = tetas[i];
+            tras[i / 4, 1] = tetas[i + 1];
+            tras[i / 4, 2] = tetas[i + 2];
+            tras[i / 4, 3] = tetas[i + 3];
+          }
+
+          tets.Add((vertices: ts, tetras: tras));
+        }
+      }
+
+      if (tets.Count > 0)
+      {
+        switch (Type)
+        {
+          case FileType.msh:
+            WriteMSH(tets);
+            break;
+          case FileType.inp:
+            WriteINP(tets, Units);
+            break;
+          default:
+            throw new Exception("File type " + Type.ToString() + " not supported");
+        }
+      }
+      else throw new Exception("No Tetra data found in the input meshes");
+    }
+    public bool Read(out Mesh mesh)
+    {
+      mesh = new Mesh();
+      return true;
+    }
+
+    void WriteMSH(Point3f[] vertices, int[,] tetras)
+    {
+      using (StreamWriter sw = new StreamWriter(FilePath))
+      {
+        sw.WriteLine("$MeshFormat");
+        // Gmsh format 2.2, ASCII (0), with 8-byte doubles.
+        sw.WriteLine("2.2 0 8");
+        sw.WriteLine("$EndMeshFormat");
+
+        sw.WriteLine("$Nodes");
+        sw.WriteLine(vertices.Length);
+
+        {
+          for (int i = 0; i < vertices.Length; i++)
+            sw.WriteLine($"{i} {vertices[i].X} {vertices[i].Y} {vertices[i].Z}");
+        }
+        sw.WriteLine("$EndNodes");
+
+        sw.WriteLine("$Elements");
+        sw.WriteLine($"{tetras.GetLength(0)}");
+
+        {
+          for (int i = 0; i < tetras.GetLength(0); i++)
+            sw.WriteLine($"{i} 4 2 0 1 {tetras[i, 0]} {tetras[i, 1]} {tetras[i, 2]} {tetras[i, 3]}");
+
+        }
+        sw.WriteLine("$EndElements");
+
+      }
+    }
+    void WriteMSH(List<(Point3f[] vertices, int[,] tetras)> tetMeshes)
+    {
+      using (StreamWriter sw = new StreamWriter(FilePath))
+      {
+        sw.WriteLine("$MeshFormat");
+        sw.WriteLine("2.2 0 8");
+        sw.WriteLine("$EndMeshFormat");
+
+        var vl = tetMeshes.Select(x => x.vertices.Length).ToList();
+        // A leading zero makes vl[j] the vertex count of the previous mesh, so tagIndex becomes
+        // the running offset. For meshes with 10 and 8 vertices, mesh 1 nodes start at 10.
+        vl.Insert(0, 0);
+        sw.WriteLine("$Nodes");
+        sw.WriteLine(vl.Sum());
+
+        int tagIndex = 0;
+
+        for (int j = 0; j < tetMeshes.Count; j++)
+        {
+          tagIndex += vl[j];
+          for (int i = 0; i < tetMeshes[j].vertices.Length; i++)
+            sw.WriteLine($"{i + tagIndex} {tetMeshes[j].vertices[i].X} {tetMeshes[j].vertices[i].Y} {tetMeshes[j].vertices[i].Z}");
+        }
+        sw.WriteLine("$EndNodes");
+
+        var ll = tetMeshes.Select(x => x.tetras.GetLength(0)).ToList();
+        ll.Insert(0, 0);
+        sw.WriteLine("$Elements");
+
+        sw.WriteLine($"{ll.Sum()}");
+        tagIndex = 0;
+        int elemIndex = 0;
+        for (int j = 0; j < tetMeshes.Count; j++)
+        {
+          // Tet indices are shifted by the same offset as the nodes of their mesh so they point at
+          // that mesh's nodes in the shared node list.
+          tagIndex += vl[j];
+          elemIndex += ll[j];
+          for (int i = 0; i < tetMeshes[j].tetras.GetLength(0); i++)
+            sw.WriteLine($"{i + elemIndex} 4 2 {j} 1 {tetMeshes[j].tetras[i, 0] + tagIndex} {tetMeshes[j].tetras[i, 1] + tagIndex} {tetMeshes[j].tetras[i, 2] + tagIndex} {tetMeshes[j].tetras[i, 3] + tagIndex}");
+        }
+
+        sw.WriteLine("$EndElements");
+
+      }
+    }
+
+    void WriteINP(List<(Point3f[] vertices, int[,] tetras)> tetMeshes, string units = "")
+    {
+      using (StreamWriter sw = new StreamWriter(FilePath))
+      {
+        sw.WriteLine("*Heading");
+        sw.WriteLine("** Job name: Tetra export model");
+        sw.WriteLine("** Generated by: Tetra for Rhino/Grasshopper");
+        sw.WriteLine("** Units are " + units);
+        sw.WriteLine("**");
+        sw.WriteLine("** PARTS");
+        sw.WriteLine("**");
+
+        for (int i = 0; i < tetMeshes.Count; i++)
+        {
+          sw.WriteLine($"*Part, name=Part-{i + 1}");
+
+          sw.WriteLine("*Node");
+
+          // Abaqus numbers nodes and elements from 1, so zero-based indices are shifted by one,
+          // e.g. index 0 becomes node 1.
+          for (int j = 0; j < tetMeshes[i].vertices.Length; j++)
+            sw.WriteLine($"{j + 1}, {tetMeshes[i].vertices[j].X:#.0#######}, {tetMeshes[i].vertices[j].Y:#.0#######}, {tetMeshes[i].vertices[j].Z:#.0#######}");
+
+          // C3D4 is a 4-node linear tetrahedron, matching the four indices stored per tet.
+          sw.WriteLine("*Element, type=C3D4");
+
+          for (int j = 0; j < tetMeshes[i].tetras.GetLength(0); j++)
+            sw.WriteLine($"{j + 1}, {tetMeshes[i].tetras[j, 0] + 1}, {tetMeshes[i].tetras[j, 1] + 1}, {tetMeshes[i].tetras[j, 2] + 1}, {tetMeshes[i].tetras[j, 3] + 1}");
+
+          sw.WriteLine("*End Part");
+          sw.WriteLine("**");
+        }
+
+        sw.WriteLine("**");
+        sw.WriteLine("** ASSEMBLY");
+        sw.WriteLine("**");
+        sw.WriteLine("*Assembly, name=Assembly");
+        sw.WriteLine("**");
+
+
+        // Each part gets one instance with no transform, so parts keep their own node numbering.
+        for (int i = 0; i < tetMeshes.Count; i++)
+        {
+          sw.WriteLine($"*Instance, name=Part-{i + 1}-1, part=Part-{i + 1}");
+
+          sw.WriteLine("*End Instance");
+
+        }
+        sw.WriteLine("**");
+        sw.WriteLine("*End Assembly");
+      }
+    }
+  }
+}
