@@ -18,7 +18,7 @@ namespace FTetWildGrasshopper
         /// Chosen from the context menu; also decides the extension and the writer format on
         /// export.
         /// </summary>
-        private FileType saveType = FileType.MSH;
+        private FileType saveType = FileType.msh;
         public SaveTets()
           : base("ExportTetra",
               "ETetra",
@@ -44,8 +44,8 @@ namespace FTetWildGrasshopper
         {
             base.AppendAdditionalMenuItems(menu);
             // The last argument draws a check mark so the menu shows the current format.
-            Menu_AppendItem(menu, ".msh Open Source", Msh_Cliked,true,saveType == FileType.MSH);
-            Menu_AppendItem(menu,".inp Abaqus", Inp_Clicked,true, saveType == FileType.INP);
+            Menu_AppendItem(menu, ".msh Open Source", Msh_Cliked,true,saveType == FileType.msh);
+            Menu_AppendItem(menu,".inp Abaqus", Inp_Clicked,true, saveType == FileType.inp);
 
         }
 
@@ -53,12 +53,12 @@ namespace FTetWildGrasshopper
         {
             // Recorded before the field changes so undo restores the previous format.
             RecordUndoEvent("FileType changed");
-            saveType = FileType.MSH;
+            saveType = FileType.msh;
         }
         private void Inp_Clicked(object sender,EventArgs e)
         {
             RecordUndoEvent("FileTypeChanged");
-            saveType = FileType.INP;
+            saveType = FileType.inp;
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -110,7 +110,7 @@ namespace FTetWildGrasshopper
                 
                 // ChangeExtension replaces any extension typed into the name, so "part.txt"
                 // becomes "part.msh" or "part.inp".
-                var io = new TetMeshIO(Path.ChangeExtension(Path.Combine(path, fileName), saveType == FileType.MSH ? ".msh" : ".inp"))
+                var io = new TetMeshIO(Path.ChangeExtension(Path.Combine(path, fileName), saveType == FileType.msh ? ".msh" : ".inp"))
                 {
                     Meshes = tetMeshes,
                     Type = saveType
