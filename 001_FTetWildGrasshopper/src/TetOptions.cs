@@ -95,9 +95,8 @@ namespace FTetWildGrasshopper
             //get mesh bb edges
             var meshEdges = bbox.GetEdges();
             var inflatedEdges = inflatedBB.GetEdges();
-            // Close to the height of an equilateral triangle of side eLength (sin 60° about
-            // 0.866).
-            var triangleHeight = eLength * 0.8866025;
+            // The height of an equilateral triangle of side eLength (sin 60°).
+            var triangleHeight = eLength * 0.8660254;
 
             //calculate nuber of squares in x and z direction
 
