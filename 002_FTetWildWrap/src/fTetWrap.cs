@@ -147,9 +147,8 @@ namespace FTetWildWrap
       if (tetMesh.UserDictionary.TryGetBool("tetShowing", out bool showing) && !showing && tetMesh.UserDictionary.TryGetValue("tets", out var tetObj))
       {
         // Faces are keyed by their vertex set so a shared face between two tets, or one on the
-        // outer surface, is added only once whatever its winding. HashSet<int> compares by
-        // reference by default, so Add here succeeds for every new set object.
-        HashSet<HashSet<int>> faces = new HashSet<HashSet<int>>();
+        // outer surface, is added only once whatever its winding.
+        HashSet<HashSet<int>> faces = new HashSet<HashSet<int>>(HashSet<int>.CreateSetComparer());
         foreach (var f in tetMesh.Faces)
         {
           faces.Add(new HashSet<int>() { f.A, f.B, f.C });
