@@ -79,10 +79,76 @@ namespace FTetWildWrap
       }
       else throw new Exception("No Tetra data found in the input meshes");
     }
+    /// <summary>
+    /// Reads the file at FilePath as Write writes it: every mesh's nodes become the vertices and
+    /// its tets the "tets" entry of one mesh. Returns false when Type is neither msh nor inp.
+    /// </summary>
     public bool Read(out Mesh mesh)
     {
       mesh = new Mesh();
+      List<int> tets = new List<int>();
+
+      switch (Type)
+      {
+        case FileType.msh:
+          ReadMSH(File.ReadAllLines(FilePath), mesh, tets);
+          break;
+        case FileType.inp:
+          ReadINP(File.ReadAllLines(FilePath), mesh, tets);
+          break;
+        default:
+          return false;
+      }
+
+      // The same entries as fTetWrap.GetTetMesh sets; the files hold no surface faces.
+      mesh.UserDictionary.Set("outerTris", mesh.Faces.Count);
+      mesh.UserDictionary.Set("tets", (IEnumerable<int>)tets.ToArray());
+      mesh.UserDictionary.Set("tetShowing", false);
       return true;
+    }
+
+    void ReadMSH(string[] lines, Mesh mesh, List<int> tets)
+    {
+      // Nodes are numbered from 0 in the order they are written, so a node's number is its index.
+      int nodes = Array.IndexOf(lines, "$Nodes") + 2;
+      for (int i = nodes; i < nodes + int.Parse(lines[nodes - 1]); i++)
+      {
+        var n = lines[i].Split(' ').Select(x => double.Parse(x)).ToArray();
+        mesh.Vertices.Add(new Point3d(n[1], n[2], n[3]));
+      }
+
+      int elements = Array.IndexOf(lines, "$Elements") + 2;
+      for (int i = elements; i < elements + int.Parse(lines[elements - 1]); i++)
+      {
+        // number, element type, tag count, the tags, then the nodes; type 4 is a tetrahedron.
+        var e = lines[i].Split(' ').Select(int.Parse).ToArray();
+        if (e[1] == 4)
+          tets.AddRange(e.Skip(3 + e[2]).Take(4));
+      }
+    }
+
+    void ReadINP(string[] lines, Mesh mesh, List<int> tets)
+    {
+      string section = "";
+      int offset = 0;
+
+      foreach (var line in lines)
+      {
+        if (line.StartsWith("*"))
+        {
+          section = line.Split(',')[0];
+          // Each part numbers its nodes from 1, so they follow the vertices of the parts before.
+          if (section == "*Part")
+            offset = mesh.Vertices.Count;
+        }
+        else if (section == "*Node")
+        {
+          var n = line.Split(',').Select(x => double.Parse(x)).ToArray();
+          mesh.Vertices.Add(new Point3d(n[1], n[2], n[3]));
+        }
+        else if (section == "*Element")
+          tets.AddRange(line.Split(',').Skip(1).Select(x => int.Parse(x) - 1 + offset));
+      }
     }
 
     void WriteMSH(Point3f[] vertices, int[,] tetras)
