@@ -127,13 +127,8 @@ namespace Rhino.Geometry
         internal readonly List<MeshFace> faces = new List<MeshFace>();
         public int Count => faces.Count;
         public MeshFace this[int index] => faces[index];
-        public int AddFace(int a, int b, int c) => AddFace(new MeshFace(a, b, c));
-        public int AddFace(int a, int b, int c, int d) => AddFace(new MeshFace(a, b, c, d));
-        public int AddFace(MeshFace face)
-        {
-            faces.Add(face);
-            return faces.Count - 1;
-        }
+        public void AddFace(int a, int b, int c) => faces.Add(new MeshFace(a, b, c));
+        public void AddFace(int a, int b, int c, int d) => faces.Add(new MeshFace(a, b, c, d));
         public void AddFaces(IEnumerable<MeshFace> newFaces) => faces.AddRange(newFaces);
         public MeshFace[] ToArray() => faces.ToArray();
         public void Destroy() => faces.Clear();
