@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -53,9 +54,20 @@ namespace Tetra.Tests
         {
             Mesh first = MakeTetra(Box(1, 1, 1), 0.5), second = MakeTetra(Box(2, 1, 1), 0.5);
             var path = Path.Combine(folder, "tets" + extension);
-            new TetMeshIO(path) { Meshes = { first, second } }.Write();
-
-            Assert.True(new TetMeshIO(path).Read(out var read));
+            var culture = CultureInfo.CurrentCulture;
+            Mesh read;
+            try
+            {
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                new TetMeshIO(path) { Meshes = { first, second } }.Write();
+                var invariant = File.ReadAllText(path);
+                // A decimal comma changes neither the file nor what is read back.
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                new TetMeshIO(path) { Meshes = { first, second } }.Write();
+                Assert.Equal(invariant, File.ReadAllText(path));
+                Assert.True(new TetMeshIO(path).Read(out read));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
             Assert.Equal(first.Vertices.ToArray().Concat(second.Vertices.ToArray()).SelectMany(p => new[] { p.X, p.Y, p.Z }),
                          read.Vertices.ToArray().SelectMany(p => new[] { p.X, p.Y, p.Z }), new ToleranceComparer());
             first.UserDictionary.TryGetValue("tets", out var firstTets);

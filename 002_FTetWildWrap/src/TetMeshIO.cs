@@ -1,6 +1,7 @@
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -113,7 +114,7 @@ namespace FTetWildWrap
       int nodes = Array.IndexOf(lines, "$Nodes") + 2;
       for (int i = nodes; i < nodes + int.Parse(lines[nodes - 1]); i++)
       {
-        var n = lines[i].Split(' ').Select(x => double.Parse(x)).ToArray();
+        var n = lines[i].Split(' ').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
         mesh.Vertices.Add(new Point3d(n[1], n[2], n[3]));
       }
 
@@ -143,7 +144,7 @@ namespace FTetWildWrap
         }
         else if (section == "*Node")
         {
-          var n = line.Split(',').Select(x => double.Parse(x)).ToArray();
+          var n = line.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
           mesh.Vertices.Add(new Point3d(n[1], n[2], n[3]));
         }
         else if (section == "*Element")
@@ -165,7 +166,7 @@ namespace FTetWildWrap
 
         {
           for (int i = 0; i < vertices.Length; i++)
-            sw.WriteLine($"{i} {vertices[i].X} {vertices[i].Y} {vertices[i].Z}");
+            sw.WriteLine(FormattableString.Invariant($"{i} {vertices[i].X} {vertices[i].Y} {vertices[i].Z}"));
         }
         sw.WriteLine("$EndNodes");
 
@@ -202,7 +203,7 @@ namespace FTetWildWrap
         {
           tagIndex += vl[j];
           for (int i = 0; i < tetMeshes[j].vertices.Length; i++)
-            sw.WriteLine($"{i + tagIndex} {tetMeshes[j].vertices[i].X} {tetMeshes[j].vertices[i].Y} {tetMeshes[j].vertices[i].Z}");
+            sw.WriteLine(FormattableString.Invariant($"{i + tagIndex} {tetMeshes[j].vertices[i].X} {tetMeshes[j].vertices[i].Y} {tetMeshes[j].vertices[i].Z}"));
         }
         sw.WriteLine("$EndNodes");
 
@@ -249,7 +250,7 @@ namespace FTetWildWrap
           // Abaqus numbers nodes and elements from 1, so zero-based indices are shifted by one,
           // e.g. index 0 becomes node 1.
           for (int j = 0; j < tetMeshes[i].vertices.Length; j++)
-            sw.WriteLine($"{j + 1}, {tetMeshes[i].vertices[j].X:#.0#######}, {tetMeshes[i].vertices[j].Y:#.0#######}, {tetMeshes[i].vertices[j].Z:#.0#######}");
+            sw.WriteLine(FormattableString.Invariant($"{j + 1}, {tetMeshes[i].vertices[j].X:#.0#######}, {tetMeshes[i].vertices[j].Y:#.0#######}, {tetMeshes[i].vertices[j].Z:#.0#######}"));
 
           // C3D4 is a 4-node linear tetrahedron, matching the four indices stored per tet.
           sw.WriteLine("*Element, type=C3D4");
