@@ -66,9 +66,12 @@ namespace FTetWildWrap
       var trisPtr = Marshal.AllocHGlobal(Marshal.SizeOf(tris[0]) * tris.Length);
       Marshal.Copy(tris, 0, trisPtr, tris.Length);
 
-      // Counts are passed as vertices and triangles, e.g. 12 doubles become 4 vertices. The two
-      // HGlobal buffers are never freed in this method.
-      return MakeFTet(vertsPtr, vertices.Length / 3, trisPtr, tris.Length / 3, stopQuality: stopQuality, epsilon: epsilon, edge_length_r: edgeLength, skip_simplify: false);
+      // Counts are passed as vertices and triangles, e.g. 12 doubles become 4 vertices. The native
+      // object keeps its own copy, so the two HGlobal buffers are freed once it is made.
+      var tet = MakeFTet(vertsPtr, vertices.Length / 3, trisPtr, tris.Length / 3, stopQuality: stopQuality, epsilon: epsilon, edge_length_r: edgeLength, skip_simplify: false);
+      Marshal.FreeHGlobal(vertsPtr);
+      Marshal.FreeHGlobal(trisPtr);
+      return tet;
     }
 
     /// <summary>
