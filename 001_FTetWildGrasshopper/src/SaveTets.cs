@@ -44,12 +44,12 @@ namespace FTetWildGrasshopper
         {
             base.AppendAdditionalMenuItems(menu);
             // The last argument draws a check mark so the menu shows the current format.
-            Menu_AppendItem(menu, ".msh Open Source", Msh_Cliked,true,saveType == FileType.msh);
+            Menu_AppendItem(menu, ".msh Open Source", Msh_Clicked,true,saveType == FileType.msh);
             Menu_AppendItem(menu,".inp Abaqus", Inp_Clicked,true, saveType == FileType.inp);
 
         }
 
-        private void Msh_Cliked(object sender, EventArgs e)
+        private void Msh_Clicked(object sender, EventArgs e)
         {
             // Recorded before the field changes so undo restores the previous format.
             RecordUndoEvent("FileType changed");

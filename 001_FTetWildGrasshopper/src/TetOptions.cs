@@ -83,7 +83,7 @@ namespace FTetWildGrasshopper
             }
             
             // Get some axis aligned rectangles from the mesh
-            //get bebounding box
+            //get bounding box
             BoundingBox bbox = mesh.GetBoundingBox(false);
 
             //get inflated bb of size epsilon
@@ -98,14 +98,14 @@ namespace FTetWildGrasshopper
             // The height of an equilateral triangle of side eLength (sin 60°).
             var triangleHeight = eLength * 0.8660254;
 
-            //calculate nuber of squares in x and z direction
+            //calculate number of squares in x and z direction
 
             var numX = Math.Floor(bbox.Diagonal.X / (eLength / 2));
             var numZ = Math.Floor(bbox.Diagonal.Z / triangleHeight);
             //make a grid using the above
             Point3d[,] grid = new Point3d[(int)numX + 1, (int)numZ + 1];
 
-            List<Line> traingleLines = new List<Line>();
+            List<Line> triangleLines = new List<Line>();
 
             for (int z = 0; z <= numZ; z++)
             {
@@ -125,15 +125,15 @@ namespace FTetWildGrasshopper
                     // instead of parallel slashes.
                     if ((x + z) % 2 == 0)
                     {
-                        traingleLines.Add(new Line(grid[x, z], grid[x + 1, z]));
-                        traingleLines.Add(new Line(grid[x, z + 1], grid[x + 1, z + 1]));
-                        traingleLines.Add(new Line(grid[x, z], grid[x + 1, z + 1]));
+                        triangleLines.Add(new Line(grid[x, z], grid[x + 1, z]));
+                        triangleLines.Add(new Line(grid[x, z + 1], grid[x + 1, z + 1]));
+                        triangleLines.Add(new Line(grid[x, z], grid[x + 1, z + 1]));
                     }
                     else
                     {
-                        traingleLines.Add(new Line(grid[x, z], grid[x + 1, z]));
-                        traingleLines.Add(new Line(grid[x, z + 1], grid[x + 1, z + 1]));
-                        traingleLines.Add(new Line(grid[x, z + 1], grid[x + 1, z]));
+                        triangleLines.Add(new Line(grid[x, z], grid[x + 1, z]));
+                        triangleLines.Add(new Line(grid[x, z + 1], grid[x + 1, z + 1]));
+                        triangleLines.Add(new Line(grid[x, z + 1], grid[x + 1, z]));
                     }
                 }
             }
@@ -142,7 +142,7 @@ namespace FTetWildGrasshopper
 
             DA.SetData(0, new TetOpt() {Mesh = mesh,Epsilon = epsilon,StopQuality = qual,EdgeLength = edgeLength });
             // Outputs the box edges, then the inflated box edges, then the triangle lines.
-            DA.SetDataList(1, meshEdges.Concat(inflatedEdges).Concat(traingleLines));
+            DA.SetDataList(1, meshEdges.Concat(inflatedEdges).Concat(triangleLines));
 
         }
     

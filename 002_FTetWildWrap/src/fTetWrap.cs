@@ -19,10 +19,10 @@ namespace FTetWildWrap
     public static extern IntPtr Tetrahedralize(IntPtr tet);
 
     [DllImport(@"wildmeshing-rhino.dll")]
-    static extern void GetTets(IntPtr tet, out IntPtr verts, out int vertsNum, out IntPtr tets, out int tetsNum, out IntPtr tris, out int trisNum, bool smoothOpenBondary = false, bool floodFill = false, bool manifoldSurface = false, bool useInputForWn = true, bool correctSurfaceOrientation = false, bool allMesh = false);
+    static extern void GetTets(IntPtr tet, out IntPtr verts, out int vertsNum, out IntPtr tets, out int tetsNum, out IntPtr tris, out int trisNum, bool smoothOpenBoundary = false, bool floodFill = false, bool manifoldSurface = false, bool useInputForWn = true, bool correctSurfaceOrientation = false, bool allMesh = false);
 
     [DllImport(@"wildmeshing-rhino.dll")]
-    static extern void GetSurface(IntPtr tet, out IntPtr verts, out int vertsNum, out IntPtr tris, out int trisNum, bool smoothOpenBondary = false, bool floodFill = false, bool manifoldSurface = false, bool correctSurfaceOrientation = false, bool allMesh = false);
+    static extern void GetSurface(IntPtr tet, out IntPtr verts, out int vertsNum, out IntPtr tris, out int trisNum, bool smoothOpenBoundary = false, bool floodFill = false, bool manifoldSurface = false, bool correctSurfaceOrientation = false, bool allMesh = false);
 
     [DllImport(@"wildmeshing-rhino.dll")]
     public static extern void DelTet(IntPtr tet);

@@ -95,7 +95,7 @@ void *Tetrahedralize(void *handle)
 }
 
 void GetTets(void *handle, double **verts, int *vertsNum, int **tets, int *tetsNum, int **tris, int *trisNum,
-             int smoothOpenBondary, int floodFill, int manifoldSurface, int useInputForWn,
+             int smoothOpenBoundary, int floodFill, int manifoldSurface, int useInputForWn,
              int correctSurfaceOrientation, int allMesh)
 {
     tetgenio &out = ((FTet *)handle)->out;
