@@ -48,19 +48,19 @@ namespace FTetWildWrap
         // Meshes without a "tets" entry are skipped silently; if none have one, Write throws.
         if (mesh.UserDictionary.TryGetValue("tets", out var tetobj))
         {
-          Point3f[] ts = mesh.Vertices.ToArray();
-          int[] tetas = (int[])tetobj;
-          int[,] tras = new int[tetas.Length / 4, 4];
+          Point3f[] vertices = mesh.Vertices.ToArray();
+          int[] tetIndices = (int[])tetobj;
+          int[,] tetras = new int[tetIndices.Length / 4, 4];
 
-          for (int i = 0; i < tetas.Length; i += 4)
+          for (int i = 0; i < tetIndices.Length; i += 4)
           {
-            tras[i / 4, 0] = tetas[i];
-            tras[i / 4, 1] = tetas[i + 1];
-            tras[i / 4, 2] = tetas[i + 2];
-            tras[i / 4, 3] = tetas[i + 3];
+            tetras[i / 4, 0] = tetIndices[i];
+            tetras[i / 4, 1] = tetIndices[i + 1];
+            tetras[i / 4, 2] = tetIndices[i + 2];
+            tetras[i / 4, 3] = tetIndices[i + 3];
           }
 
-          tets.Add((vertices: ts, tetras: tras));
+          tets.Add((vertices, tetras));
         }
       }
 
@@ -191,19 +191,19 @@ namespace FTetWildWrap
         sw.WriteLine("$EndMeshFormat");
 
         var vl = tetMeshes.Select(x => x.vertices.Length).ToList();
-        // A leading zero makes vl[j] the vertex count of the previous mesh, so tagIndex becomes
+        // A leading zero makes vl[j] the vertex count of the previous mesh, so nodeOffset becomes
         // the running offset. For meshes with 10 and 8 vertices, mesh 1 nodes start at 10.
         vl.Insert(0, 0);
         sw.WriteLine("$Nodes");
         sw.WriteLine(vl.Sum());
 
-        int tagIndex = 0;
+        int nodeOffset = 0;
 
         for (int j = 0; j < tetMeshes.Count; j++)
         {
-          tagIndex += vl[j];
+          nodeOffset += vl[j];
           for (int i = 0; i < tetMeshes[j].vertices.Length; i++)
-            sw.WriteLine(FormattableString.Invariant($"{i + tagIndex} {tetMeshes[j].vertices[i].X} {tetMeshes[j].vertices[i].Y} {tetMeshes[j].vertices[i].Z}"));
+            sw.WriteLine(FormattableString.Invariant($"{i + nodeOffset} {tetMeshes[j].vertices[i].X} {tetMeshes[j].vertices[i].Y} {tetMeshes[j].vertices[i].Z}"));
         }
         sw.WriteLine("$EndNodes");
 
@@ -212,16 +212,16 @@ namespace FTetWildWrap
         sw.WriteLine("$Elements");
 
         sw.WriteLine($"{ll.Sum()}");
-        tagIndex = 0;
+        nodeOffset = 0;
         int elemIndex = 0;
         for (int j = 0; j < tetMeshes.Count; j++)
         {
           // Tet indices are shifted by the same offset as the nodes of their mesh so they point at
           // that mesh's nodes in the shared node list.
-          tagIndex += vl[j];
+          nodeOffset += vl[j];
           elemIndex += ll[j];
           for (int i = 0; i < tetMeshes[j].tetras.GetLength(0); i++)
-            sw.WriteLine($"{i + elemIndex} 4 2 {j} 1 {tetMeshes[j].tetras[i, 0] + tagIndex} {tetMeshes[j].tetras[i, 1] + tagIndex} {tetMeshes[j].tetras[i, 2] + tagIndex} {tetMeshes[j].tetras[i, 3] + tagIndex}");
+            sw.WriteLine($"{i + elemIndex} 4 2 {j} 1 {tetMeshes[j].tetras[i, 0] + nodeOffset} {tetMeshes[j].tetras[i, 1] + nodeOffset} {tetMeshes[j].tetras[i, 2] + nodeOffset} {tetMeshes[j].tetras[i, 3] + nodeOffset}");
         }
 
         sw.WriteLine("$EndElements");
